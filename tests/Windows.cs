@@ -30,6 +30,7 @@ namespace Amastock.Tests
                 timer.Tick += (s, e) =>
                 {
                     List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
+                    // Mono's message box is a MessageBoxForm that keeps its text in msgbox_text.
                     FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     List<Form> boxes = forms.Where(f => text.DeclaringType.IsInstanceOfType(f)).ToList();
                     boxes.ForEach(f => { messages.Add((string)text.GetValue(f)); f.Close(); });
