@@ -19,6 +19,10 @@ def page(body, status=200, encoding="utf-8"):
     return status, "text/html; charset=" + encoding, ("<html><body>" + body + "</body></html>").encode(encoding)
 
 
+def fields(text):
+    return {name: values[0] for name, values in parse_qs(text).items()}
+
+
 def listing(seller):
     return list(dict.fromkeys(asin for asin, offer_seller, *_ in OFFERS if offer_seller == seller))
 
@@ -46,9 +50,9 @@ def add_to_cart(form):
 
 def handle(method, path, body):
     url = urlsplit(path)
-    query = {name: values[0] for name, values in parse_qs(url.query).items()}
+    query = fields(url.query)
     if method == "POST" and url.path == "/gp/product/handle-buy-box/ref=dp_start-bbf_1_glance":
-        return add_to_cart({name: values[0] for name, values in parse_qs(body.decode()).items()})
+        return add_to_cart(fields(body.decode()))
     if url.path == "/gp/aag/ajax/searchResultsJson.html":
         start = (int(query.get("currentPage", "1")) - 1) * LISTING_PAGE
         return 200, "application/json", json.dumps(listing(query.get("seller"))[start:start + LISTING_PAGE]).encode()
