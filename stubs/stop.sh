@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Stops the stand-ins that start.sh started.
+# Stops the stand-ins that start.sh started, and waits until they have ended.
 root=$(cd "$(dirname "$0")/.." && pwd)
-[ -f "$root/.run/stubs.pid" ] && kill "$(cat "$root/.run/stubs.pid")" 2>/dev/null
+pid=$(cat "$root/.run/stubs.pid" 2>/dev/null) && kill "$pid" 2>/dev/null && while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
 rm -f "$root/.run/stubs.pid"

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using CyvoMex;
 using Xunit;
 
@@ -49,13 +50,19 @@ namespace Amastock.Tests
         }
 
         [Fact]
-        public void UnknownSellersAsinsAndUnpricedOffers()
+        public void UnknownSellersAsinsUnpricedOffersAndUnreachableApi()
         {
             Assert.Empty(api.getSellerItems("A0NOBODY"));
             Assert.False(api.CheckAsin("B00NOTHING"));
             Assert.Equal("B00NOTHING is not a valid value for ItemId. Please change this value and retry your request.", api.GetSalesRankForAPI("B00NOTHING")["error"]);
             Hashtable data = api.ListToData(new Hashtable { { "A", "0\tおもちゃ\t5" }, { "B", "-\tおもちゃ\t3" }, { "C", "900\tおもちゃ\t2" } });
             Assert.Equal(new object[] { 900, 2, 3 }, new[] { data["lowwer_price"], data["total_count"], data["fba_count"] });
+            StandIns.Offline(() =>
+            {
+                Task<Hashtable> rank = Task.Run(() => api.GetSalesRankForAPI("B00PAN0001"));
+                Assert.True(rank.Wait(30000), "GetSalesRankForAPI kept retrying");
+                Assert.Equal("503", rank.Result["error"]);
+            });
         }
     }
 }

@@ -27,6 +27,7 @@ namespace Amastock.Tests
                 Assert.True(web.downloadFile(Product, file));
                 Assert.Equal(page, File.ReadAllText(file));
                 File.Delete(file);
+                Assert.False(web.downloadSingle("http://www.amazon.co.jp/gp/product/B00NOTHING/", file));
                 Assert.True(web.downloadSingle(Product, file));
                 Assert.False(web.isDownload);
                 web.downloadCancel();

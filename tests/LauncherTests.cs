@@ -52,9 +52,17 @@ namespace Amastock.Tests
         }
 
         [Fact]
-        public void StartsNothingWithoutServerOrWithInvalidVersion()
+        public void StartsNothingWithoutServerOrWithInvalidVersionOrFailedDownload()
         {
             string folder = Install("9.1", f => Assert.StartsWith("バージョン情報が不正です。", Assert.Single(Windows.Run(Luncher, f))));
+            string failed = Install("899999", f =>
+            {
+                string missing = Directory.CreateDirectory(Path.Combine(Updates, "900001")).FullName;
+                try { Assert.StartsWith("Amastockの最新バージョンがあります。", Assert.Single(Windows.Run(Luncher, f))); }
+                finally { Directory.Delete(missing); }
+            });
+            Assert.Equal("899999", File.ReadAllText(Path.Combine(failed, "version.txt")));
+            Assert.Equal("the installed tool", File.ReadAllText(Path.Combine(failed, "Amastock.exe")));
             Directory.Move(Updates, Updates + ".off");
             try { Assert.StartsWith("インターネットに接続が出来ません。", Assert.Single(Windows.Run(Luncher, folder))); }
             finally { Directory.Move(Updates + ".off", Updates); }

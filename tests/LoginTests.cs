@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -29,11 +30,18 @@ namespace Amastock.Tests
         }
 
         [Fact]
-        public void RefusedLoginShowsItsMessage()
+        public void RefusedOrUnreachableLoginShowsItsMessage()
+        {
+            Assert.Equal(new[] { "ログイン情報が正しくありません。もう一度ご確認ください。" }, ClickLogin());
+            StandIns.Offline(() => Assert.Equal(new[] { "エラーが発生しました。ウイルス対策ソフトの設定やインターネット環境が正しく動作しているかご確認ください。\r\n改善が見られない場合は管理者までお問い合わせください。" }, ClickLogin()));
+        }
+
+        /// <summary>Clicks 認証 with an ID and password and gives the messages shown; the login is not enabled or saved.</summary>
+        static List<string> ClickLogin()
         {
             string folder = Windows.NewFolder();
             Login login = null;
-            Assert.Equal(new[] { "ログイン情報が正しくありません。もう一度ご確認ください。" }, Windows.Run(Tool, folder, (form, messages) =>
+            List<string> messages = Windows.Run(Tool, folder, (form, shown) =>
             {
                 if (login == null)
                 {
@@ -42,13 +50,14 @@ namespace Amastock.Tests
                     form.Controls["textBox2"].Text = "password";
                     form.BeginInvoke((Action)((Button)form.Controls["button1"]).PerformClick);
                 }
-                else if (messages.Count > 0)
+                else if (shown.Count > 0)
                 {
                     form.Close();
                 }
-            }));
+            });
             Assert.False(login.isEnable);
             Assert.False(File.Exists(Path.Combine(folder, "login_data.dat")));
+            return messages;
         }
     }
 }

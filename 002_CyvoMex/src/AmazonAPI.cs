@@ -317,12 +317,15 @@ namespace CyvoMex
 
             Hashtable output = new Hashtable();
             bool loopFlag = true;
+            int retry = 0;
             while (loopFlag == true)
             {
                 loopFlag = false;
                 output = FetchSalesRank(requestUrl);
-                if (output.Contains("error") && output["error"] == "503")
+                // 取得できない間は1秒おきに3回まで再試行する
+                if (output.Contains("error") && output["error"] == "503" && retry++ < 3)
                 {
+                    System.Threading.Thread.Sleep(1000);
                     loopFlag = true;
                 }
             }

@@ -218,7 +218,7 @@ namespace CyvoMex
             string postString = hashJoin(param);
             postString = postString.Replace("[", "%5B").Replace("]", "%5D");
             // バイト配列型に変形
-            byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postString);
+            byte[] postDataBytes = gPostEncode.GetBytes(postString);
 
             try
             {
@@ -348,6 +348,7 @@ namespace CyvoMex
             catch
             {
                 flag = false;
+                gDownload = null;
             }
             return flag;
         }

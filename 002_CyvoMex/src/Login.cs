@@ -49,6 +49,11 @@ namespace CyvoMex
             HttpToJson web = new HttpToJson();
 
             JsonData data = web.postMethod(API_PATH, param);
+            if (data == null)
+            {
+                MessageBox.Show("エラーが発生しました。ウイルス対策ソフトの設定やインターネット環境が正しく動作しているかご確認ください。\r\n改善が見られない場合は管理者までお問い合わせください。");
+                return;
+            }
 
             string session = data.message;
             session = Encrypt.EncryptRJ256(sKy, sIV, session);
@@ -57,11 +62,11 @@ namespace CyvoMex
             param = new Hashtable();
             param["mode"] = "check";
             param["session"] = Uri.EscapeDataString(session);
-            param["login_id"] = this.textBox1.Text;
+            param["login_id"] = Uri.EscapeDataString(this.textBox1.Text);
             param["login_pw"] = Uri.EscapeDataString(Encrypt.EncryptRJ256(sKy, sIV, this.textBox2.Text));
 
-            // アクセス
-            data = web.postMethod(API_PATH, param);
+            // アクセス（受信できない時はコード0でエラー表示へ）
+            data = web.postMethod(API_PATH, param) ?? new JsonData();
 
             if (data.code == 401)
             {

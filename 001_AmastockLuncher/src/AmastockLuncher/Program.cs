@@ -57,11 +57,11 @@ namespace AmastockLuncher
 			string savePath = "Amastock.dll";
 			string oldPath = "Amastock.exe";
 
-			File.WriteAllText("version.txt" , nowVersionInt.ToString());
-			File.Delete(oldPath);
-
 			//ダウンロード
 			if (req.downloadSingle("http://launcher-updates.example/api_amastock/update/" + nowVersion + "/tool.dll" , savePath)){
+
+				File.WriteAllText("version.txt" , nowVersionInt.ToString());
+				File.Delete(oldPath);
 
 				//リネーム
 				File.Move(savePath , oldPath);

@@ -160,7 +160,7 @@ namespace CyvoMex
 			string res = null;
 			string params_string = hashJoin(param);
 			params_string = params_string.Replace("[" , "%5B").Replace("]" , "%5D");
-			byte[] postData = Encoding.ASCII.GetBytes(params_string);
+			byte[] postData = gPostEncode.GetBytes(params_string);
 
 			try
 			{
@@ -255,6 +255,7 @@ namespace CyvoMex
 			catch
 			{
 				res = false;
+				gDownload = null;
 			}
 			return res;
 		}
