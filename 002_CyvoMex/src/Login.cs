@@ -12,6 +12,8 @@ namespace CyvoMex
     public partial class Login : Form
     {
         private string API_PATH = "http://auth.example/api/";
+        // 接続できない時やその他のエラー時の表示
+        private const string ERROR_MESSAGE = "エラーが発生しました。ウイルス対策ソフトの設定やインターネット環境が正しく動作しているかご確認ください。\r\n改善が見られない場合は管理者までお問い合わせください。";
 
         public bool isEnable = false;
 
@@ -51,7 +53,7 @@ namespace CyvoMex
             JsonData data = web.postMethod(API_PATH, param);
             if (data == null)
             {
-                MessageBox.Show("エラーが発生しました。ウイルス対策ソフトの設定やインターネット環境が正しく動作しているかご確認ください。\r\n改善が見られない場合は管理者までお問い合わせください。");
+                MessageBox.Show(ERROR_MESSAGE);
                 return;
             }
 
@@ -89,7 +91,7 @@ namespace CyvoMex
             else
             {
                 isEnable = false;
-                MessageBox.Show("エラーが発生しました。ウイルス対策ソフトの設定やインターネット環境が正しく動作しているかご確認ください。\r\n改善が見られない場合は管理者までお問い合わせください。");
+                MessageBox.Show(ERROR_MESSAGE);
             }
         }
 
