@@ -214,22 +214,22 @@ namespace CyvoMex
                 Regex rs = new Regex(@"olp_merch_name_([0-9]+)(.*?)seller=(?<seller>.*?)""", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 Match ms = rs.Match(html);
 
-                Regex rd = new Regex(@"<span class=""a-size-large a-color-price olpOfferPrice a-text-bold"">(?<price>.*?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                Match md = rd.Match(html);
+                Regex rp = new Regex(@"<span class=""a-size-large a-color-price olpOfferPrice a-text-bold"">(?<price>.*?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                Match mp = rp.Match(html);
 
                 // user-agentがスマホだと動かないようだ・・・
-                Regex re = new Regex(@"<span id='nav-search-in-content'(.*?)>(?<category>.*?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                Match me = re.Match(html);
-                string category = me.Groups["category"].Value.Trim().Replace("\n", "");
+                Regex rc = new Regex(@"<span id='nav-search-in-content'(.*?)>(?<category>.*?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                Match mc = rc.Match(html);
+                string category = mc.Groups["category"].Value.Trim().Replace("\n", "");
 
                 while (ms.Success)
                 {
                     string seller = ms.Groups["seller"].Value;
 
-                    output[seller] = md.Groups["price"].Value.Replace("￥", "").Replace(",", "").Trim() + "\t" + category;
+                    output[seller] = mp.Groups["price"].Value.Replace("￥", "").Replace(",", "").Trim() + "\t" + category;
 
                     ms = ms.NextMatch();
-                    md = md.NextMatch();
+                    mp = mp.NextMatch();
                 }
 
                 return output;
@@ -363,11 +363,11 @@ namespace CyvoMex
             int items_count = xmldoc.Descendants(ns + "Item").Count();
             for (int i = 0; i < items_count; i++)
             {
-                XElement elem_a = xmldoc.Descendants(ns + "Item").ElementAt(i);
-                string asin = "", salesRank = "", smallImagePath = "", categgory = "";
+                XElement elem_item = xmldoc.Descendants(ns + "Item").ElementAt(i);
+                string asin = "", salesRank = "", imageUrl = "", category = "";
                 try
                 {
-                    asin = elem_a.Descendants(ns + "ASIN").First().Value;
+                    asin = elem_item.Descendants(ns + "ASIN").First().Value;
                 }
                 catch
                 {
@@ -375,7 +375,7 @@ namespace CyvoMex
                 }
                 try
                 {
-                    salesRank = elem_a.Descendants(ns + "SalesRank").First().Value;
+                    salesRank = elem_item.Descendants(ns + "SalesRank").First().Value;
                 }
                 catch
                 {
@@ -384,9 +384,9 @@ namespace CyvoMex
                 // 画像URL
                 try
                 {
-                    IEnumerable<XElement> items = elem_a.Descendants(ns + "SmallImage").Descendants(ns + "URL");
+                    IEnumerable<XElement> items = elem_item.Descendants(ns + "SmallImage").Descendants(ns + "URL");
                     var item = items.First();
-                    smallImagePath = item.Value;
+                    imageUrl = item.Value;
                 }
                 catch
                 {
@@ -394,9 +394,9 @@ namespace CyvoMex
 
                 try
                 {
-                    IEnumerable<XElement> items = elem_a.Descendants(ns + "MediumImage").Descendants(ns + "URL");
+                    IEnumerable<XElement> items = elem_item.Descendants(ns + "MediumImage").Descendants(ns + "URL");
                     var item = items.First();
-                    smallImagePath = item.Value;
+                    imageUrl = item.Value;
                 }
                 catch
                 {
@@ -404,9 +404,9 @@ namespace CyvoMex
 
                 try
                 {
-                    IEnumerable<XElement> items = elem_a.Descendants(ns + "LargeImage").Descendants(ns + "URL");
+                    IEnumerable<XElement> items = elem_item.Descendants(ns + "LargeImage").Descendants(ns + "URL");
                     var item = items.First();
-                    smallImagePath = item.Value;
+                    imageUrl = item.Value;
                 }
                 catch
                 {
@@ -415,7 +415,7 @@ namespace CyvoMex
                 // 詳細ページURL
                 try
                 {
-                    IEnumerable<XElement> items = elem_a.Descendants(ns + "DetailPageURL");
+                    IEnumerable<XElement> items = elem_item.Descendants(ns + "DetailPageURL");
                     var item = items.First();
                 }
                 catch
@@ -424,13 +424,13 @@ namespace CyvoMex
 
                 try
                 {
-                    XElement elem_node = elem_a.Descendants(ns + "BrowseNodes").First();
+                    XElement elem_node = elem_item.Descendants(ns + "BrowseNodes").First();
 
                     while (true)
                     {
                         elem_node = elem_node.Descendants(ns + "BrowseNode").First();
 
-                        categgory = elem_node.Descendants(ns + "Name").First().Value;
+                        category = elem_node.Descendants(ns + "Name").First().Value;
 
                         elem_node = elem_node.Descendants(ns + "Ancestors").First();
                     }
@@ -441,7 +441,7 @@ namespace CyvoMex
 
                 if (asin != "")
                 {
-                    output[asin] = salesRank + "\t" + smallImagePath + "\t" + categgory;
+                    output[asin] = salesRank + "\t" + imageUrl + "\t" + category;
                 }
             }
 
