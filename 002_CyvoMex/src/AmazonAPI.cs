@@ -236,8 +236,7 @@ namespace CyvoMex
             }
             catch
             {
-                Hashtable nullDeta = new Hashtable();
-                return nullDeta;
+                return new Hashtable();
             }
         }
 
@@ -272,7 +271,7 @@ namespace CyvoMex
             param["quantity"] = "999";
 
             string url2 = "http://www.amazon.co.jp/gp/product/handle-buy-box/ref=dp_start-bbf_1_glance";
-            web.encode = System.Text.Encoding.GetEncoding("SJIS");
+            web.encode = Encoding.GetEncoding("SJIS");
             source = web.postMethod(url2, param);
             if (source == null)
             {
@@ -313,7 +312,7 @@ namespace CyvoMex
             = new AmazonProductAdvtApi.SignedRequestHelper(AWS_ACCESS_KEY, AWS_SECRET_KEY, DESTINATION, ASSOCIATE_TAG);
 
             string line = "Service=AWSECommerceService&Version=2009-07-01&Operation=ItemLookup&ResponseGroup=Large,OfferFull,Images&ItemId=" + asin;
-            String requestUrl = helper.Sign(line);
+            string requestUrl = helper.Sign(line);
 
             Hashtable output = new Hashtable();
             bool loopFlag = true;
@@ -341,7 +340,7 @@ namespace CyvoMex
             XDocument xmldoc = null;
             try
             {
-                xmldoc = System.Xml.Linq.XDocument.Load(url);
+                xmldoc = XDocument.Load(url);
             }
             catch (Exception)
             {
@@ -352,11 +351,9 @@ namespace CyvoMex
             XNamespace ns = xmldoc.Root.Name.Namespace;
 
             var errors = xmldoc.Descendants(ns + "Message").ToList();
-            string error = "";
             if (errors.Any())
             {
-                error = errors[0].Value;
-                output["error"] = error;
+                output["error"] = errors[0].Value;
                 return output;
             }
 
@@ -454,13 +451,12 @@ namespace CyvoMex
         /// <param name="inputEnc">入力エンコーディング</param>
         /// <param name="destEnc">出力エンコーディング</param>
         /// <returns>変換された文字列</returns>
-        public static string ConvertEncoding(string src, System.Text.Encoding inputEnc, System.Text.Encoding destEnc)
+        public static string ConvertEncoding(string src, Encoding inputEnc, Encoding destEnc)
         {
             //入力エンコーディングでバイト配列を作る
             byte[] srcBytes = inputEnc.GetBytes(src);
-            byte[] destBytes = System.Text.Encoding.Convert(inputEnc, destEnc, srcBytes);
-            string destBytesStr = destEnc.GetString(destBytes);
-            return destBytesStr;
+            byte[] destBytes = Encoding.Convert(inputEnc, destEnc, srcBytes);
+            return destEnc.GetString(destBytes);
         }
     }
 }
