@@ -14,8 +14,8 @@ namespace CyvoMex
         /// <summary>
         /// GETの時の取得エンコード
         /// </summary>
-        private System.Text.Encoding gEncode = System.Text.Encoding.UTF8;
-        public System.Text.Encoding encode
+        private Encoding gEncode = Encoding.UTF8;
+        public Encoding encode
         {
             get
             {
@@ -65,7 +65,7 @@ namespace CyvoMex
         /// <summary>
         /// POST型
         /// </summary>
-        private System.Text.Encoding gPostEncode = System.Text.Encoding.UTF8;
+        private Encoding gPostEncode = Encoding.UTF8;
         private string gContentType = "application/x-www-form-urlencoded";
         public string contentType
         {
@@ -162,19 +162,15 @@ namespace CyvoMex
                 try
                 {
                     string newCookieString = res.GetResponseHeader("Set-Cookie");
-                    newCookieString = newCookieString;
                 }
                 catch
                 {
                 }
-                //指定したヘッダの値を表すオブジェクトを取得する
-                WebHeaderCollection resH = res.Headers;
-
                 //応答データを受信するためのStreamを取得
                 using (Stream resStream = res.GetResponseStream())
                 {
                     //文字コードを指定~
-                    using (StreamReader sr = new System.IO.StreamReader(resStream, gEncode))
+                    using (StreamReader sr = new StreamReader(resStream, gEncode))
                     {
                         //指定したエンコードで、文字列として受信
                         html = sr.ReadToEnd();
@@ -198,10 +194,7 @@ namespace CyvoMex
         /// <param name="url">URL</param>
         public string getMethod(string url, Hashtable param)
         {
-            string html = null;
-            string url2 = url + hashJoin(param);
-            html = getMethod(url2);
-            return html;
+            return getMethod(url + hashJoin(param));
         }
 
         /// <summary>
@@ -262,7 +255,6 @@ namespace CyvoMex
                 try
                 {
                     string newCookieString = res.GetResponseHeader("Set-Cookie");
-                    newCookieString = newCookieString;
                 }
                 catch
                 {
@@ -272,7 +264,7 @@ namespace CyvoMex
                 using (Stream resStream = res.GetResponseStream())
                 {
                     //文字コードを指定~
-                    using (StreamReader sr = new System.IO.StreamReader(resStream, gEncode))
+                    using (StreamReader sr = new StreamReader(resStream, gEncode))
                     {
                         //指定したエンコードで、文字列として受信
                         html = sr.ReadToEnd();
@@ -326,7 +318,7 @@ namespace CyvoMex
             }
             return true;
         }
-        System.Net.WebClient gDownload = null;
+        WebClient gDownload = null;
         /// <summary>
         /// ダウンロード要求毎にクラスを生成してから行う実装
         /// </summary>
@@ -337,8 +329,8 @@ namespace CyvoMex
             {
                 if (gDownload == null)
                 {
-                    System.Uri uri = new Uri(url);
-                    gDownload = new System.Net.WebClient();
+                    Uri uri = new Uri(url);
+                    gDownload = new WebClient();
                     gDownload.Proxy = null;
                     gDownload.DownloadFile(uri, save_path);
                     flag = true;
