@@ -78,10 +78,9 @@ namespace CyvoMex
 
 		string hashJoin(Hashtable ht)
 		{
-			string key , val = "";
-			foreach (string k in ht.Keys)
+			string val = "";
+			foreach (string key in ht.Keys)
 			{
-				key = k;
 				val += string.Format("{0}={1}&" , key , ht[key]);
 			}
 
@@ -140,13 +139,7 @@ namespace CyvoMex
 
 		public string getMethod(string url , Hashtable param)
 		{
-			string res = null;
-			string join = hashJoin(param);
-			string getUrl = url + join;
-
-			res = getMethod(getUrl);
-
-			return res;
+			return getMethod(url + hashJoin(param));
 		}
 
 		/// <summary>
