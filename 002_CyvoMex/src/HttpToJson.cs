@@ -56,12 +56,12 @@ namespace CyvoMex
 		/// </summary>
 		private string hashJoin(Hashtable ht)
 		{
-			string et = "";
+			string param = "";
 			foreach (string key in ht.Keys)
 			{
-				et += string.Format("{0}={1}&", key, ht[key]);
+				param += string.Format("{0}={1}&", key, ht[key]);
 			}
-			return et;
+			return param;
 		}
 
 
