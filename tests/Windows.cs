@@ -24,14 +24,14 @@ namespace Amastock.Tests
         {
             List<string> messages = new List<string>();
             Exception error = null;
+            // Mono's message box is a MessageBoxForm that keeps its text in msgbox_text.
+            FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             Thread thread = new Thread(() =>
             {
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
                     List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
-                    // Mono's message box is a MessageBoxForm that keeps its text in msgbox_text.
-                    FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     List<Form> boxes = forms.Where(f => text.DeclaringType.IsInstanceOfType(f)).ToList();
                     boxes.ForEach(f => { messages.Add((string)text.GetValue(f)); f.Close(); });
                     if (boxes.Count == 0 && onWindow != null) forms.ForEach(f => onWindow(f, messages));
